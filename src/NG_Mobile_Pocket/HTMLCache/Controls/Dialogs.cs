@@ -1,0 +1,41 @@
+using System;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+
+namespace ZalbeRio.SmartRead.Controls
+{
+	public class Dialogs
+	{
+		// P/Invoke decls
+		[DllImport("coredll.dll")]
+		public static extern IntPtr GetCapture();
+		[DllImport("coredll.dll")]
+		public static extern bool SetForegroundWindow(IntPtr hwnd);
+
+			private Dialogs() {}
+
+
+        public static void Activate(Control parent)
+        {
+            Form owner = (Form)parent.TopLevelControl;
+            owner.Capture = true;
+            IntPtr capturedWindow = GetCapture();
+            owner.Capture = false;
+            SetForegroundWindow(capturedWindow);
+        }
+
+        public static void SetCaption(Form dialog, Form parent)
+        {
+            string appCaption = parent.Text;
+            dialog.Text = appCaption;
+            parent.Text = "";
+        }
+
+        public static void ResetCaption(Form dialog, Form parent)
+        {
+            string dialogcaption = dialog.Text;
+            parent.Text = dialogcaption;
+            dialog.Text = "";
+        }
+	}
+}
