@@ -3,12 +3,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using Microsoft.WindowsCE.Forms;
-using OpenNETCF.Net;
 using ZalbeRio.SmartRead.Controls;
 using System.Xml.Serialization;
 using System.Web.Services.Protocols;
 using ZalbeRio.SmartRead.Utils;
-using Library;
 
 namespace ZalbeRio.SmartRead
 {

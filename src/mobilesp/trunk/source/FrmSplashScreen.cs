@@ -39,6 +39,18 @@ namespace ZalbeRio.SmartRead
 		private int numUpdates = 0;
 		private int timerInterval_ms = 0;
 
+		public FrmSplashScreen()
+		{
+			InitializeComponent();
+
+			bmpSplash = ZalbeRio.SmartRead.Controls.TaskListControl.LoadImage("splash.png");
+			bmpAnim = ZalbeRio.SmartRead.Controls.TaskListControl.LoadImage("splashAnim.png");
+			statusStringFont = new Font("Tahoma", 8, FontStyle.Regular);
+			attr = new System.Drawing.Imaging.ImageAttributes();
+			timerInterval_ms = 100;
+			statusString = "Loading...";
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			base.Dispose(disposing);

@@ -5,12 +5,7 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.Xml.Serialization;
 using ZalbeRio.SmartRead.Utils;
-using NewsGatorOnline.NewsGatorMobile;
-using NewsGatorOnline.NewsGatorMobile.Utils;
-using NewsGatorOnline.NewsGatorMobile.media;
 using ZalbeRio.SmartRead;
-using ZalbeRio.SmartRead.Data;
-using NewsGatorOnline.NewsGatorMobile.NewsGatorAPI;
 
 namespace ZalbeRio.SmartRead
 {

@@ -1,0 +1,15 @@
+using System.Diagnostics;
+
+namespace ZalbeRio.SmartRead.Utils
+{
+	/// <summary>
+	/// Opens an address in the phone's browser.
+	/// </summary>
+	public class Shell
+	{
+		public void Execute(string hyperlink)
+		{
+			Process.Start("iexplore.exe", hyperlink);
+		}
+	}
+}
