@@ -72,6 +72,8 @@ namespace SmartRead.Tests
 			});
 
 			Assert.Equal(DialogResult.OK, login.ShowDialog());
+			login.Dispose();
+			tree.Dispose();
 
 			Settings saved = new Settings();
 			saved.Fetch();
@@ -93,11 +95,13 @@ namespace SmartRead.Tests
 			TreeView tree = new TreeView();
 			ArrayList locations = new ArrayList();
 			FrmLogin login = new FrmLogin(ref settings, ref sync, ref tree, ref locations, false);
+			Form settingsForm = null;
 			string version = null;
 			Ui.When("FrmLogin", delegate(Form form)
 			{
 				Ui.When("FrmSettings", delegate(Form options)
 				{
+					settingsForm = options;
 					version = Ui.Get<Label>(options, "lblVersion").Text;
 					Ui.Get<CheckBox>(options, "chkLaunchExternalBrowser").Checked = false;
 					Ui.Get<CheckBox>(options, "chkPostsDescending").Checked = false;
@@ -108,6 +112,8 @@ namespace SmartRead.Tests
 			});
 
 			Assert.Equal(DialogResult.OK, login.ShowDialog());
+			login.Dispose();
+			tree.Dispose();
 
 			Settings saved = new Settings();
 			saved.Fetch();
@@ -115,6 +121,7 @@ namespace SmartRead.Tests
 			Assert.Equal("True", saved.GetSetting("MaximumPostsPerFeedEnabled", ""));
 			Assert.Equal("False", saved.GetSetting("SortPostsDescendingDate", ""));
 			Assert.Equal("Version 1.0.0", version);
+			settingsForm.Dispose();
 		}
 	}
 }

@@ -181,8 +181,10 @@ namespace ZalbeRio.SmartRead
 
 		private bool Login(bool initialLogin)
 		{
-			FrmLogin frmLogin = new FrmLogin(ref MySettings, ref sync, ref treFeeds, ref locations, initialLogin);
-			return (frmLogin.ShowDialog() == DialogResult.OK);
+			using (FrmLogin frmLogin = new FrmLogin(ref MySettings, ref sync, ref treFeeds, ref locations, initialLogin))
+			{
+				return (frmLogin.ShowDialog() == DialogResult.OK);
+			}
 		}
 
 		// fills the home list with the feed files of the storage folder
