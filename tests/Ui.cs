@@ -84,7 +84,7 @@ namespace SmartRead.Tests
 
 		public static string NewFolder()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "smartread-" + Guid.NewGuid().ToString("N"));
+			string folder = "/Storage Card/" + Guid.NewGuid().ToString("N");
 			Directory.CreateDirectory(folder);
 			return folder;
 		}
