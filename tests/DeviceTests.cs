@@ -12,7 +12,7 @@ using ZalbeRio.SmartRead.Controls;
 namespace SmartRead.Tests
 {
 	// these run inside stubs/device, whose "\" is the phone's
-	public class DeviceTests
+	public class DeviceTests : UiTest
 	{
 		static TreeNode Child(TreeNode node, string name)
 		{
@@ -22,8 +22,10 @@ namespace SmartRead.Tests
 		[Fact]
 		public void StorageLocationShowsThePhoneAndMovesTheFeedsToTheChosenFolder()
 		{
-			Ui.WriteSettings("UserName", "alice", "Password", "secret");
-			string feed = Ui.WriteFeed(Ui.ProgramFolder, 5, "Fifth", "a", false, 1);
+			string storage = Ui.NewFolder();
+			Ui.WriteSettings("UserName", "alice", "Password", "secret", "FeedStorage", storage);
+			string feed = Ui.WriteFeed(storage, 5, "Fifth", "a", false, 1);
+			File.Copy(Ui.AppConfig, Path.Combine(storage, "AppConfig.xml"));
 			Settings settings = new Settings();
 			settings.Fetch();
 			Sync sync = new Sync();
@@ -45,7 +47,7 @@ namespace SmartRead.Tests
 						box.DialogResult = DialogResult.OK;
 						Ui.When("FrmDirectoryPicker", delegate(Form again)
 						{
-							folders.SelectedNode = Child(folders.Nodes[0], "Storage Card");
+							folders.SelectedNode = Child(folders.Nodes[0], "My Documents");
 							Ui.Click(again, 0);
 						});
 					});
@@ -61,15 +63,15 @@ namespace SmartRead.Tests
 			}
 
 			Assert.Subset(top.ToHashSet(), new[] { "My Documents", "Program Files", "Storage Card", "Windows" }.ToHashSet());
-			Assert.Equal("/Program Files/SmartRead", selected);
+			Assert.Equal(storage, selected);
 			Assert.Equal("Download Location", refusal);
 			Assert.False(File.Exists(feed));
-			Assert.True(File.Exists("/Storage Card/5.xml"));
-			Assert.True(File.Exists(Ui.AppConfig));
+			Assert.True(File.Exists("/My Documents/5.xml"));
+			Assert.True(File.Exists(Path.Combine(storage, "AppConfig.xml")));
 			Settings saved = new Settings();
 			saved.Fetch();
-			Assert.Equal("/Storage Card", saved.GetSetting("FeedStorage", ""));
-			File.Delete("/Storage Card/5.xml");
+			Assert.Equal("/My Documents", saved.GetSetting("FeedStorage", ""));
+			File.Delete("/My Documents/5.xml");
 			tree.Dispose();
 		}
 

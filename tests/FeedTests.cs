@@ -7,7 +7,7 @@ using ZalbeRio.SmartRead.Controls;
 
 namespace SmartRead.Tests
 {
-	public class FeedTests
+	public class FeedTests : UiTest
 	{
 		static FrmFeedItems OpenFeed(FrmHome home)
 		{

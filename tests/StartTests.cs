@@ -8,7 +8,7 @@ using ZalbeRio.SmartRead;
 
 namespace SmartRead.Tests
 {
-	public class StartTests
+	public class StartTests : UiTest
 	{
 		[Fact]
 		public void HomeListShowsEachFeedFileWithItsUnreadCountButNotAppConfig()
@@ -72,7 +72,6 @@ namespace SmartRead.Tests
 			});
 
 			Assert.Equal(DialogResult.OK, login.ShowDialog());
-			login.Dispose();
 			tree.Dispose();
 
 			Settings saved = new Settings();
@@ -95,13 +94,11 @@ namespace SmartRead.Tests
 			TreeView tree = new TreeView();
 			ArrayList locations = new ArrayList();
 			FrmLogin login = new FrmLogin(ref settings, ref sync, ref tree, ref locations, false);
-			Form settingsForm = null;
 			string version = null;
 			Ui.When("FrmLogin", delegate(Form form)
 			{
 				Ui.When("FrmSettings", delegate(Form options)
 				{
-					settingsForm = options;
 					version = Ui.Get<Label>(options, "lblVersion").Text;
 					Ui.Get<CheckBox>(options, "chkLaunchExternalBrowser").Checked = false;
 					Ui.Get<CheckBox>(options, "chkPostsDescending").Checked = false;
@@ -112,7 +109,6 @@ namespace SmartRead.Tests
 			});
 
 			Assert.Equal(DialogResult.OK, login.ShowDialog());
-			login.Dispose();
 			tree.Dispose();
 
 			Settings saved = new Settings();
@@ -121,7 +117,6 @@ namespace SmartRead.Tests
 			Assert.Equal("True", saved.GetSetting("MaximumPostsPerFeedEnabled", ""));
 			Assert.Equal("False", saved.GetSetting("SortPostsDescendingDate", ""));
 			Assert.Equal("Version 1.0.0", version);
-			settingsForm.Dispose();
 		}
 	}
 }

@@ -13,11 +13,25 @@ using ZalbeRio.SmartRead;
 
 namespace SmartRead.Tests
 {
+	// disposes, after each test, the dialogs that the program shows and leaves to the finalizer
+	public class UiTest : IDisposable
+	{
+		public void Dispose()
+		{
+			foreach (Form form in Ui.Handled)
+			{
+				form.Dispose();
+			}
+			Ui.Handled.Clear();
+		}
+	}
+
 	// Drives the program's forms as a user would: answers modal dialogs from a timer, pumps messages.
 	static class Ui
 	{
 		public static readonly string ProgramFolder = Path.GetDirectoryName(typeof(FrmHome).Assembly.Location);
 		public static readonly string AppConfig = Path.Combine(ProgramFolder, "AppConfig.xml");
+		public static readonly System.Collections.Generic.List<Form> Handled = new System.Collections.Generic.List<Form>();
 
 		// runs the action once on the first shown form whose type has this name (MessageBoxForm for MessageBox.Show)
 		public static void When(string typeName, Action<Form> action)
@@ -31,6 +45,7 @@ namespace SmartRead.Tests
 					if (form.GetType().Name == typeName && form.Visible)
 					{
 						timer.Dispose();
+						Handled.Add(form);
 						action(form);
 						return;
 					}
