@@ -129,9 +129,6 @@ namespace SmartRead.Tests
 			Ui.Pump(() => File.ReadAllLines("/Windows/iexplore.txt").Length == 2);
 
 			Assert.Equal(new[] { "http://example.org/a", "http://example.org/a" }, File.ReadAllLines("/Windows/iexplore.txt"));
-			detail.Close();
-			feedItems.Close();
-			home.Close();
 		}
 
 		[Fact]

@@ -36,8 +36,6 @@ namespace SmartRead.Tests
 			Assert.Equal(order, Posts(feedItems));
 			Assert.Equal("Seventh", Ui.Get<Label>(feedItems, "lblHeading").Text);
 			Assert.False(home.Visible);
-			feedItems.Close();
-			home.Close();
 		}
 
 		[Fact]
@@ -72,7 +70,76 @@ namespace SmartRead.Tests
 
 			Assert.Empty(Ui.Tree(home).Nodes);
 			Assert.False(System.IO.File.Exists(file));
-			home.Close();
+		}
+	
+		[Fact]
+		public void KeysMoveTheSelectionToggleReadAskToClipAndEnterOrATapOpensThePost()
+		{
+			string storage = Ui.NewFolder();
+			Ui.WriteFeed(storage, 10, "Tenth", "a", false, 3, "b", false, 2, "c", false, 1);
+			FrmHome home = Ui.Start(storage);
+			FrmFeedItems feedItems = OpenFeed(home);
+			TaskListControl list = Ui.Get<TaskListControl>(feedItems, "lstFeedItems");
+
+			Ui.Key(list, Keys.Down);
+			Ui.Key(list, Keys.Down);
+			Ui.Key(list, Keys.Up);
+			Assert.Equal(0, list.SelectedItem);
+			Ui.Key(list, Keys.Left);
+			Assert.Equal(TaskListItem.state.READ_ENABLED, ((TaskListItem)list.List[0]).State);
+			Assert.Contains("a", home.MyGlobals.readPosts.Cast<string>());
+			System.Func<string> clipQuestion = Ui.Answer(DialogResult.No);
+			Ui.Key(list, Keys.Right);
+			Assert.Equal("Clip Post", clipQuestion());
+			Assert.Empty(home.MyGlobals.clippedPosts);
+
+			Ui.Key(list, Keys.Enter);
+			FrmFeedItemDetail detail = Ui.Open<FrmFeedItemDetail>();
+			Assert.Equal(0, detail.FeedItemIndex);
+			detail.Close();
+			Ui.Pump(() => feedItems.Visible);
+			Ui.Pump(() => Ui.Get<int>(list, "m_itemHeight") > 0);
+			Ui.Tap(list, 20, Ui.Get<int>(list, "m_itemHeight") * 2 + 5);
+			detail = Ui.Open<FrmFeedItemDetail>();
+			Assert.Equal(2, detail.FeedItemIndex);
+		}
+
+		[Fact]
+		public void APostMovesThroughThePostsMarkingThemReadClipsAndClosesOnDoneAndEscape()
+		{
+			string storage = Ui.NewFolder();
+			Ui.WriteFeed(storage, 11, "Eleventh", "a", false, 3, "b", false, 2, "c", false, 1);
+			FrmHome home = Ui.Start(storage);
+			FrmFeedItems feedItems = OpenFeed(home);
+			TaskListControl list = Ui.Get<TaskListControl>(feedItems, "lstFeedItems");
+			list.SelectedItem = 0;
+			Ui.Key(list, Keys.Enter);
+			FrmFeedItemDetail detail = Ui.Open<FrmFeedItemDetail>();
+			Assert.False(Ui.Get<MenuItem>(detail, "mnuPreviousPost").Enabled);
+
+			Ui.Click(detail, 0);
+			Ui.Click(detail, 0);
+			Assert.Equal(2, detail.FeedItemIndex);
+			Assert.Equal("Done", Ui.Get<MenuItem>(detail, "mnuNext").Text);
+			Assert.False(Ui.Get<MenuItem>(detail, "mnuNextPost").Enabled);
+			Ui.Click(detail, 1, 1);
+			Assert.Equal(1, detail.FeedItemIndex);
+			Assert.Equal("Next", Ui.Get<MenuItem>(detail, "mnuNext").Text);
+			Assert.Equal(new[] { "a", "b", "c" }, home.MyGlobals.readPosts.Cast<string>().OrderBy(id => id));
+			Ui.Answer(DialogResult.Yes);
+			Ui.Click(detail, 1, 3);
+			Assert.Equal(new[] { "b" }, home.MyGlobals.clippedPosts.Cast<string>());
+
+			Ui.Click(detail, 1, 4);
+			Ui.Pump(() => detail.IsDisposed && feedItems.Visible);
+			Assert.All(list.List.Cast<TaskListItem>(), item => Assert.Equal(TaskListItem.state.READ_ENABLED, item.State));
+			Assert.Equal(0, feedItems.UnreadCount);
+
+			Ui.Key(list, Keys.Enter);
+			detail = Ui.Open<FrmFeedItemDetail>();
+			Message escapeUp = Message.Create(detail.Handle, 0x0101, (System.IntPtr)27, System.IntPtr.Zero);
+			Application.FilterMessage(ref escapeUp);
+			Ui.Pump(() => detail.IsDisposed && feedItems.Visible);
 		}
 	}
 }

@@ -22,7 +22,6 @@ namespace SmartRead.Tests
 
 			string[] feeds = Ui.Tree(home).Nodes.Cast<TreeNode>().Select(node => node.Text).OrderBy(text => text).ToArray();
 			Assert.Equal(new[] { "First (1)", "Second (2)" }, feeds);
-			home.Close();
 		}
 
 		[Fact]

@@ -13,15 +13,17 @@ using ZalbeRio.SmartRead;
 
 namespace SmartRead.Tests
 {
-	// disposes, after each test, the dialogs that the program shows and leaves to the finalizer
+	// after each test, passed or not: no answer is left waiting, and no form is left open or to the
+	// finalizer (the program leaves its dialogs to it)
 	public class UiTest : IDisposable
 	{
 		public void Dispose()
 		{
-			foreach (Form form in Ui.Handled)
+			foreach (IDisposable left in Ui.Timers.Concat<IDisposable>(Application.OpenForms.Cast<Form>()).Concat(Ui.Handled).ToArray())
 			{
-				form.Dispose();
+				left.Dispose();
 			}
+			Ui.Timers.Clear();
 			Ui.Handled.Clear();
 		}
 	}
@@ -32,12 +34,14 @@ namespace SmartRead.Tests
 		public static readonly string ProgramFolder = Path.GetDirectoryName(typeof(FrmHome).Assembly.Location);
 		public static readonly string AppConfig = Path.Combine(ProgramFolder, "AppConfig.xml");
 		public static readonly System.Collections.Generic.List<Form> Handled = new System.Collections.Generic.List<Form>();
+		public static readonly System.Collections.Generic.List<System.Windows.Forms.Timer> Timers = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
 
 		// runs the action once on the first shown form whose type has this name (MessageBoxForm for MessageBox.Show)
 		public static void When(string typeName, Action<Form> action)
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
+			Timers.Add(timer);
 			timer.Tick += delegate
 			{
 				foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
@@ -81,6 +85,29 @@ namespace SmartRead.Tests
 				menu = menu.MenuItems[index];
 			}
 			((MenuItem)menu).PerformClick();
+		}
+
+		// a key as the message loop hands it on: to the control's pre-processing, then to its window
+		public static void Key(Control control, Keys key)
+		{
+			Message down = Message.Create(control.Handle, 0x0100, (IntPtr)key, IntPtr.Zero);
+			if (!control.PreProcessMessage(ref down))
+			{
+				WndProc(control, down);
+			}
+		}
+
+		// a tap: the left button goes down and up at x, y
+		public static void Tap(Control control, int x, int y)
+		{
+			IntPtr at = (IntPtr)((y << 16) | x);
+			WndProc(control, Message.Create(control.Handle, 0x0201, (IntPtr)1, at));
+			WndProc(control, Message.Create(control.Handle, 0x0202, IntPtr.Zero, at));
+		}
+
+		static void WndProc(Control control, Message message)
+		{
+			typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { message });
 		}
 
 		public static T Get<T>(object o, string field)

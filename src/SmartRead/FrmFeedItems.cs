@@ -294,6 +294,7 @@ namespace ZalbeRio.SmartRead
         {
             try
             {
+                this.lstFeedItems.SelecItemByLocation(e.X, e.Y);
                 this.ViewFeed();
             }
             catch (OutOfMemoryException)

@@ -401,6 +401,20 @@ namespace ZalbeRio.SmartRead.Controls
             }
 		}
 
+		// the arrow keys are the list's own, not dialog keys
+		protected override bool IsInputKey(Keys keyData)
+		{
+			switch (keyData)
+			{
+				case Keys.Up:
+				case Keys.Down:
+				case Keys.Left:
+				case Keys.Right:
+					return true;
+			}
+			return base.IsInputKey(keyData);
+		}
+
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 

@@ -170,6 +170,7 @@ namespace ZalbeRio.SmartRead
 			this.Controls.Add(cboLocations);
 			this.Menu = this.mainMenu;
 			this.Text = "NewsGator Mobile";
+			this.Resize +=new EventHandler(FrmLogin_Resize);
 			this.Closing +=new System.ComponentModel.CancelEventHandler(FrmLogin_Closing);
 			this.Load +=new EventHandler(FrmLogin_Load);
 		}
