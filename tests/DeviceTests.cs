@@ -26,14 +26,9 @@ namespace SmartRead.Tests
 			Ui.WriteSettings("UserName", "alice", "Password", "secret", "FeedStorage", storage);
 			string feed = Ui.WriteFeed(storage, 5, "Fifth", "a", false, 1);
 			File.Copy(Ui.AppConfig, Path.Combine(storage, "AppConfig.xml"));
-			Settings settings = new Settings();
-			settings.Fetch();
-			Sync sync = new Sync();
-			TreeView tree = new TreeView();
-			ArrayList locations = new ArrayList();
 			string[] top = null;
 			string selected = null, refusal = null;
-			Ui.When("FrmLogin", delegate(Form login)
+			Assert.Equal(DialogResult.OK, Ui.SignIn(new Sync(), new TreeView(), new ArrayList(), delegate(Form login)
 			{
 				Ui.When("FrmDirectoryPicker", delegate(Form picker)
 				{
@@ -55,12 +50,7 @@ namespace SmartRead.Tests
 				});
 				Ui.Click(login, 1, 0);
 				Ui.Click(login, 0);
-			});
-
-			using (FrmLogin login = new FrmLogin(ref settings, ref sync, ref tree, ref locations, false))
-			{
-				Assert.Equal(DialogResult.OK, login.ShowDialog());
-			}
+			}));
 
 			Assert.Subset(top.ToHashSet(), new[] { "My Documents", "Program Files", "Storage Card", "Windows" }.ToHashSet());
 			Assert.Equal(storage, selected);
@@ -68,11 +58,8 @@ namespace SmartRead.Tests
 			Assert.False(File.Exists(feed));
 			Assert.True(File.Exists("/My Documents/5.xml"));
 			Assert.True(File.Exists(Path.Combine(storage, "AppConfig.xml")));
-			Settings saved = new Settings();
-			saved.Fetch();
-			Assert.Equal("/My Documents", saved.GetSetting("FeedStorage", ""));
+			Assert.Equal("/My Documents", Ui.Saved("FeedStorage"));
 			File.Delete("/My Documents/5.xml");
-			tree.Dispose();
 		}
 
 		[Fact]

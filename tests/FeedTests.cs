@@ -17,6 +17,17 @@ namespace SmartRead.Tests
 			return feedItems;
 		}
 
+		// opens a feed of three unread posts, a, b and c, newest first
+		static FrmFeedItems OpenUnread(out FrmHome home, out TaskListControl list)
+		{
+			string storage = Ui.NewFolder();
+			Ui.WriteFeed(storage, 10, "Tenth", "a", false, 3, "b", false, 2, "c", false, 1);
+			home = Ui.Start(storage);
+			FrmFeedItems feedItems = OpenFeed(home);
+			list = Ui.Get<TaskListControl>(feedItems, "lstFeedItems");
+			return feedItems;
+		}
+
 		static string[] Posts(FrmFeedItems feedItems)
 		{
 			return Ui.Get<TaskListControl>(feedItems, "lstFeedItems").List.Cast<TaskListItem>().Select(item => item.TaskID).ToArray();
@@ -71,15 +82,13 @@ namespace SmartRead.Tests
 			Assert.Empty(Ui.Tree(home).Nodes);
 			Assert.False(System.IO.File.Exists(file));
 		}
-	
+
 		[Fact]
 		public void KeysMoveTheSelectionToggleReadAskToClipAndEnterOrATapOpensThePost()
 		{
-			string storage = Ui.NewFolder();
-			Ui.WriteFeed(storage, 10, "Tenth", "a", false, 3, "b", false, 2, "c", false, 1);
-			FrmHome home = Ui.Start(storage);
-			FrmFeedItems feedItems = OpenFeed(home);
-			TaskListControl list = Ui.Get<TaskListControl>(feedItems, "lstFeedItems");
+			FrmHome home;
+			TaskListControl list;
+			FrmFeedItems feedItems = OpenUnread(out home, out list);
 
 			Ui.Key(list, Keys.Down);
 			Ui.Key(list, Keys.Down);
@@ -107,11 +116,9 @@ namespace SmartRead.Tests
 		[Fact]
 		public void APostMovesThroughThePostsMarkingThemReadClipsAndClosesOnDoneAndEscape()
 		{
-			string storage = Ui.NewFolder();
-			Ui.WriteFeed(storage, 11, "Eleventh", "a", false, 3, "b", false, 2, "c", false, 1);
-			FrmHome home = Ui.Start(storage);
-			FrmFeedItems feedItems = OpenFeed(home);
-			TaskListControl list = Ui.Get<TaskListControl>(feedItems, "lstFeedItems");
+			FrmHome home;
+			TaskListControl list;
+			FrmFeedItems feedItems = OpenUnread(out home, out list);
 			list.SelectedItem = 0;
 			Ui.Key(list, Keys.Enter);
 			FrmFeedItemDetail detail = Ui.Open<FrmFeedItemDetail>();

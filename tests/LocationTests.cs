@@ -52,29 +52,21 @@ namespace SmartRead.Tests
 		}
 
 		// the second sign-in, after the first left its one location; Update Locations, then the action
-		string[] UpdateLocations(string password, ref Sync sync, Action<Form> then)
+		string[] UpdateLocations(string password, Sync sync, Action<Form> then)
 		{
 			Ui.WriteSettings("UserName", "alice", "Password", "secret", "LocationWebService", server.Address);
-			Settings settings = new Settings();
-			settings.Fetch();
 			sync.Credentials = new NetworkCredential("alice", password);
-			TreeView tree = new TreeView();
 			ArrayList locations = new ArrayList();
 			Location first = new Location();
 			first.name = "NewsGator Web Edition";
 			locations.Add(first);
 			string[] names = null;
-			Ui.When("FrmLogin", delegate(Form login)
+			Ui.SignIn(sync, new TreeView(), locations, delegate(Form login)
 			{
 				Ui.Click(login, 1, 3);
 				names = locations.Cast<Location>().Select(location => location.name).ToArray();
 				then(login);
 			});
-			using (FrmLogin login = new FrmLogin(ref settings, ref sync, ref tree, ref locations, false))
-			{
-				login.ShowDialog();
-			}
-			tree.Dispose();
 			return names;
 		}
 
@@ -83,7 +75,7 @@ namespace SmartRead.Tests
 		{
 			Sync sync = new Sync();
 			string shown = null;
-			string[] names = UpdateLocations("secret", ref sync, delegate(Form login)
+			string[] names = UpdateLocations("secret", sync, delegate(Form login)
 			{
 				ComboBox list = Ui.Get<ComboBox>(login, "cboLocations");
 				list.SelectedIndex = 1;
@@ -94,16 +86,14 @@ namespace SmartRead.Tests
 			Assert.Equal(new[] { "NewsGator Web Edition", "Alice's Phone", "Office" }, names);
 			Assert.Equal("Alice's Phone", shown);
 			Assert.Equal("Alice's Phone", sync.Location);
-			Settings saved = new Settings();
-			saved.Fetch();
-			Assert.Equal("Alice's Phone", saved.GetSetting("NewsGatorLocation", ""));
+			Assert.Equal("Alice's Phone", Ui.Saved("NewsGatorLocation"));
 		}
 
 		[Fact]
 		public void AWrongPasswordIsRefusedByTheServiceAndAddsNoLocation()
 		{
 			Sync sync = new Sync();
-			string[] names = UpdateLocations("wrong", ref sync, delegate(Form login) { login.DialogResult = DialogResult.Cancel; });
+			string[] names = UpdateLocations("wrong", sync, delegate(Form login) { login.DialogResult = DialogResult.Cancel; });
 
 			Assert.Empty(names);
 			Assert.Throws<WebException>(() => sync.GetLocations());

@@ -55,28 +55,20 @@ namespace SmartRead.Tests
 		public void SignInSavesTheSettingsAndHandsTheCredentialsToSyncAndANewUserClearsTheList()
 		{
 			Ui.WriteSettings("UserName", "alice", "Password", "secret");
-			Settings settings = new Settings();
-			settings.Fetch();
 			Sync sync = new Sync();
 			sync.SyncToken = "token";
 			TreeView tree = new TreeView();
 			tree.Nodes.Add("alice's feed");
-			ArrayList locations = new ArrayList();
-			FrmLogin login = new FrmLogin(ref settings, ref sync, ref tree, ref locations, false);
-			Ui.When("FrmLogin", delegate(Form form)
+
+			Assert.Equal(DialogResult.OK, Ui.SignIn(sync, tree, new ArrayList(), delegate(Form login)
 			{
-				Ui.Get<TextBox>(form, "txtUserName").Text = "bob";
-				Ui.Get<TextBox>(form, "txtPassword").Text = "pw";
-				Ui.Click(form, 0);
-			});
+				Ui.Get<TextBox>(login, "txtUserName").Text = "bob";
+				Ui.Get<TextBox>(login, "txtPassword").Text = "pw";
+				Ui.Click(login, 0);
+			}));
 
-			Assert.Equal(DialogResult.OK, login.ShowDialog());
-			tree.Dispose();
-
-			Settings saved = new Settings();
-			saved.Fetch();
-			Assert.Equal("bob", saved.GetSetting("UserName", ""));
-			Assert.Equal("pw", saved.GetSetting("Password", ""));
+			Assert.Equal("bob", Ui.Saved("UserName"));
+			Assert.Equal("pw", Ui.Saved("Password"));
 			Assert.Equal("bob", sync.Credentials.UserName);
 			Assert.Equal("pw", sync.Credentials.Password);
 			Assert.Equal("", sync.SyncToken);
@@ -87,14 +79,8 @@ namespace SmartRead.Tests
 		public void OptionsChosenInFrmSettingsAreSavedWithTheSignIn()
 		{
 			Ui.WriteSettings("UserName", "alice", "Password", "secret");
-			Settings settings = new Settings();
-			settings.Fetch();
-			Sync sync = new Sync();
-			TreeView tree = new TreeView();
-			ArrayList locations = new ArrayList();
-			FrmLogin login = new FrmLogin(ref settings, ref sync, ref tree, ref locations, false);
 			string version = null;
-			Ui.When("FrmLogin", delegate(Form form)
+			Assert.Equal(DialogResult.OK, Ui.SignIn(new Sync(), new TreeView(), new ArrayList(), delegate(Form login)
 			{
 				Ui.When("FrmSettings", delegate(Form options)
 				{
@@ -103,18 +89,13 @@ namespace SmartRead.Tests
 					Ui.Get<CheckBox>(options, "chkPostsDescending").Checked = false;
 					Ui.Click(options, 0);
 				});
-				Ui.Click(form, 1, 1);
-				Ui.Click(form, 0);
-			});
+				Ui.Click(login, 1, 1);
+				Ui.Click(login, 0);
+			}));
 
-			Assert.Equal(DialogResult.OK, login.ShowDialog());
-			tree.Dispose();
-
-			Settings saved = new Settings();
-			saved.Fetch();
-			Assert.Equal("False", saved.GetSetting("LaunchExternalBrowser", ""));
-			Assert.Equal("True", saved.GetSetting("MaximumPostsPerFeedEnabled", ""));
-			Assert.Equal("False", saved.GetSetting("SortPostsDescendingDate", ""));
+			Assert.Equal("False", Ui.Saved("LaunchExternalBrowser"));
+			Assert.Equal("True", Ui.Saved("MaximumPostsPerFeedEnabled"));
+			Assert.Equal("False", Ui.Saved("SortPostsDescendingDate"));
 			Assert.Equal("Version 1.0.0", version);
 		}
 	}

@@ -33,7 +33,7 @@ namespace SmartRead.Tests
 	{
 		public static readonly string ProgramFolder = Path.GetDirectoryName(typeof(FrmHome).Assembly.Location);
 		public static readonly string AppConfig = Path.Combine(ProgramFolder, "AppConfig.xml");
-		public static readonly System.Collections.Generic.List<Form> Handled = new System.Collections.Generic.List<Form>();
+		public static readonly System.Collections.Generic.List<Control> Handled = new System.Collections.Generic.List<Control>();
 		public static readonly System.Collections.Generic.List<System.Windows.Forms.Timer> Timers = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
 
 		// runs the action once on the first shown form whose type has this name (MessageBoxForm for MessageBox.Show)
@@ -164,6 +164,26 @@ namespace SmartRead.Tests
 				settings.SetSetting(pairs[i], pairs[i + 1]);
 			}
 			settings.UpdateFile();
+		}
+
+		public static string Saved(string setting)
+		{
+			Settings settings = new Settings();
+			settings.Fetch();
+			return settings.GetSetting(setting, "");
+		}
+
+		// the sign-in as the home list's Login opens it, over AppConfig.xml as it is; the action answers it
+		public static DialogResult SignIn(Sync sync, TreeView tree, System.Collections.ArrayList locations, Action<Form> answer)
+		{
+			Settings settings = new Settings();
+			settings.Fetch();
+			Handled.Add(tree);
+			When("FrmLogin", answer);
+			using (FrmLogin login = new FrmLogin(ref settings, ref sync, ref tree, ref locations, false))
+			{
+				return login.ShowDialog();
+			}
 		}
 
 		// starts the program's home form, signs in with OK, and waits for the home list
