@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,7 @@ using Xunit;
 using ZalbeRio.NewsGatorAPI;
 using ZalbeRio.PodcastControl.RSS;
 using ZalbeRio.SmartRead;
+using Timer = System.Windows.Forms.Timer;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -33,13 +35,13 @@ namespace SmartRead.Tests
 	{
 		public static readonly string ProgramFolder = Path.GetDirectoryName(typeof(FrmHome).Assembly.Location);
 		public static readonly string AppConfig = Path.Combine(ProgramFolder, "AppConfig.xml");
-		public static readonly System.Collections.Generic.List<Control> Handled = new System.Collections.Generic.List<Control>();
-		public static readonly System.Collections.Generic.List<System.Windows.Forms.Timer> Timers = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
+		public static readonly List<Control> Handled = new List<Control>();
+		public static readonly List<Timer> Timers = new List<Timer>();
 
 		// runs the action once on the first shown form whose type has this name (MessageBoxForm for MessageBox.Show)
 		public static void When(string typeName, Action<Form> action)
 		{
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			Timer timer = new Timer();
 			timer.Interval = 50;
 			Timers.Add(timer);
 			timer.Tick += delegate
