@@ -3,6 +3,7 @@
 // for the phone's HTML renderer and shows a document as plain text.
 using System;
 using System.Collections;
+using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
@@ -94,7 +95,7 @@ namespace OpenNETCF.Windows.Forms
 			set
 			{
 				documentText = value;
-				Text = Regex.Replace(value, "<[^>]*>", " ");
+				Text = WebUtility.HtmlDecode(Regex.Replace(value, "<[^>]*>", " "));
 				if (DocumentCompleted != null)
 				{
 					DocumentCompleted(this, new WebBrowserDocumentCompletedEventArgs());
@@ -113,7 +114,7 @@ namespace OpenNETCF.Windows.Forms
 			Match link = Regex.Match(documentText, "<a\\s+href=[\"']?([^\"'\\s>]+)", RegexOptions.IgnoreCase);
 			if (link.Success)
 			{
-				string url = link.Groups[1].Value;
+				string url = WebUtility.HtmlDecode(link.Groups[1].Value);
 				if (Navigating != null)
 				{
 					Navigating(this, new WebBrowserNavigatingEventArgs(url));

@@ -93,8 +93,10 @@ namespace SmartRead.Tests
 		public void AWrongPasswordIsRefusedByTheServiceAndAddsNoLocation()
 		{
 			Sync sync = new Sync();
+			Func<string> refusal = Ui.Answer(DialogResult.OK);
 			string[] names = UpdateLocations("wrong", sync, delegate(Form login) { login.DialogResult = DialogResult.Cancel; });
 
+			Assert.Equal("Update Locations", refusal());
 			Assert.Empty(names);
 			Assert.Throws<WebException>(() => sync.GetLocations());
 		}

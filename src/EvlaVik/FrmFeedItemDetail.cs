@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
+using System.Net;
 using System.Windows.Forms;
 using Microsoft.WindowsCE.Forms;
 using OpenNETCF.Windows.Forms;
@@ -328,7 +329,7 @@ namespace ZalbeRio.SmartRead
 			FeedItem feedItem = feedItems[item.TaskID];
 
 			// Redisplay the post
-			string hyperlink = "<A HREF=" + feedItem.Link + ">" + feedItem.Title + "</A><HR>";
+			string hyperlink = "<A HREF=\"" + WebUtility.HtmlEncode(feedItem.Link) + "\">" + WebUtility.HtmlEncode(feedItem.Title) + "</A><HR>";
 			browser.DocumentText = hyperlink + feedItem.Description;
 		}
 
@@ -352,17 +353,19 @@ namespace ZalbeRio.SmartRead
 
         private void AjustString(ref string inString, Font font, int space)
         {
-            while (CreateGraphics().MeasureString(inString, font).Width > ClientSize.Width -space)
+            Graphics g = CreateGraphics();
+            while (inString.Length > 5 && g.MeasureString(inString, font).Width > ClientSize.Width -space)
             {
                 inString=inString.Substring(0,inString.Length-5);
                 inString=inString+"...";
             }
+            g.Dispose();
         }
 
 		public void ShowCurrentPost(FeedItem feedItem, TaskListItem taskListItem) 
 		{
 			// Set the post
-			string hyperlink = "<A HREF=" + feedItem.Link + ">" + feedItem.Title + "</A><HR>";
+			string hyperlink = "<A HREF=\"" + WebUtility.HtmlEncode(feedItem.Link) + "\">" + WebUtility.HtmlEncode(feedItem.Title) + "</A><HR>";
 			browser.DocumentText = hyperlink + feedItem.Description;
 
 			// Mark it read
@@ -443,8 +446,13 @@ namespace ZalbeRio.SmartRead
 			{
 				Cursor.Current = Cursors.WaitCursor;
 
+				// only a web address goes to the phone's browser, never a program or file on the phone
+				Uri address = new Uri(hyperlink);
+				if (address.Scheme != Uri.UriSchemeHttp && address.Scheme != Uri.UriSchemeHttps)
+					throw new ArgumentException("not a web address");
+
 				Shell shell = new Shell();
-				shell.Execute(hyperlink);
+				shell.Execute(address.AbsoluteUri);
 			}
 			catch (OutOfMemoryException)
 			{

@@ -251,8 +251,11 @@ namespace ZalbeRio.SmartRead
                 this.parentForm.UpdateTreeNode(this.feed.Id, this.unreadCount, this.persistFeed);
                 this.parentForm.Show();
             }
-            catch (Exception)
-            { }
+            catch (Exception exc)
+            {
+                MessageBox.Show("The feed could not be stored: " + exc.Message, "Store Feed", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                this.parentForm.Show();
+            }
         }
 
         #endregion
@@ -456,11 +459,13 @@ namespace ZalbeRio.SmartRead
 
         private void AjustString(ref string inString, Font font, int space)
         {
-            while (this.CreateGraphics().MeasureString(inString, font).Width > (this.ClientSize.Width - space))
+            Graphics g = this.CreateGraphics();
+            while (inString.Length > 5 && g.MeasureString(inString, font).Width > (this.ClientSize.Width - space))
             {
                 inString = inString.Substring(0, (inString.Length - 5));
                 inString = inString + "...";
             }
+            g.Dispose();
         }
 
         private void ClipPost()
@@ -857,7 +862,7 @@ namespace ZalbeRio.SmartRead
 
             // refresh
             this.lstFeedItems.Invalidate();
-            this.pbaPostRestore.Value = this.pbaPostRestore.Value + 1;
+            this.pbaPostRestore.Value = Math.Min(this.pbaPostRestore.Value + 1, this.pbaPostRestore.Maximum);
         }
 
         public void PostBeginRestore(object[] arguments)
@@ -898,7 +903,12 @@ namespace ZalbeRio.SmartRead
                 this.SetControlState(true);
 
                 this.pbaPostRestore.Visible = false;
-                if (this.feed.Items.Count == 0)
+                if (!success)
+                {
+                    // a feed only partly read is not shown, so it is never stored over the whole file
+                    MessageBox.Show("The feed could not be read.", "Restore Posts", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                }
+                if (this.feed.Items.Count == 0 || !success)
                 {
                     this.Close();
                 }

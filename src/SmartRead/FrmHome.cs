@@ -240,8 +240,10 @@ namespace ZalbeRio.SmartRead
 				string body = "This action can not be performed. Your device is running low on memory.";
 				MessageBox.Show(body, "Low Memory", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("The feeds could not be read from the storage location: " + ex.Message, "Storage Location", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 			}
 			finally
 			{

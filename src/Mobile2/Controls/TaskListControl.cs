@@ -349,6 +349,20 @@ namespace ZalbeRio.SmartRead.Controls
 			// do nothing
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				// the fonts, brushes, pens, icons and image attributes made for the control
+				foreach (IDisposable gdi in new IDisposable[] { m_fontTitle, m_fontTitleBold, m_fontDescription, m_penSep,
+					m_brushText, m_brushClosedText, m_brushSelText, m_brushSelBack, m_brushDisabledText, m_icons[0], m_icons[1], m_iconAttributes })
+				{
+					gdi.Dispose();
+				}
+			}
+			base.Dispose(disposing);
+		}
+
 		public void EnsureVisible(int index)
 		{
 			if(index < m_scrollBar.Value)
@@ -588,17 +602,20 @@ namespace ZalbeRio.SmartRead.Controls
 				}
 			}
 			// Draw an outline around control
-			g.DrawRectangle(new Pen(System.Drawing.Color.Black), rect);
+			using (Pen outline = new Pen(System.Drawing.Color.Black))
+				g.DrawRectangle(outline, rect);
 		}
 
 
 		private void AjustString(ref string inString, Font font, int space)
 		{
-			while (this.CreateGraphics().MeasureString(inString,font).Width > (this.ClientSize.Width - space))
+			Graphics g = this.CreateGraphics();
+			while (inString.Length > 5 && g.MeasureString(inString,font).Width > (this.ClientSize.Width - space))
 			{
 				inString = inString.Substring(0,inString.Length - 5);
 				inString = inString + "...";
 			}
+			g.Dispose();
 		}
 
 		private int HitTest(int x, int y)

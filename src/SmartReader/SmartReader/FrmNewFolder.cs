@@ -70,7 +70,7 @@ namespace ZalbeRio.SmartRead
 
         private void mnuDone_Click(object sender, System.EventArgs e)
         {
-            if (txtNewFolder.Text.Length > 0)
+            if (txtNewFolder.Text.Trim().Length > 0)
                 DialogResult = DialogResult.OK;
             else
                 DialogResult = DialogResult.Cancel;
@@ -99,9 +99,10 @@ namespace ZalbeRio.SmartRead
 
                     this.parentForm.SetNewNode(node);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show("The folder could not be created: " + ex.Message, "Storage Location", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                    e.Cancel = true;
                 }
             }
         }

@@ -24,7 +24,7 @@ namespace ZalbeRio.SmartRead.Utils
 
 		#region Fields
 		private Control control;
-		private Queue argumentInvokeList = new Queue();
+		private Queue argumentInvokeList = Queue.Synchronized(new Queue());
 		#endregion
 
 		#region Constructor

@@ -281,7 +281,7 @@ namespace ZalbeRio.SmartRead
 					}
 					else
 					{
-						if (txtUserName.Text != settings.GetSetting("UserName", "<NewsGator Username>"))
+						if (txtUserName.Text.Trim() != settings.GetSetting("UserName", "<NewsGator Username>"))
 						{
 							sync.SyncToken = string.Empty;
 							tree.Nodes.Clear();
@@ -304,7 +304,7 @@ namespace ZalbeRio.SmartRead
 						}
 
 						settings.SetSetting("UserName", txtUserName.Text.Trim());
-						settings.SetSetting("Password", txtPassword.Text.Trim());
+						settings.SetSetting("Password", chkRememberMe.Checked ? txtPassword.Text.Trim() : "");
 						if (chkRememberMe.Checked)
 						{
 							settings.SetSetting("RememberMe", "true");
@@ -321,8 +321,10 @@ namespace ZalbeRio.SmartRead
 						sync.Location = cboLocations.Text;
 					}
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					MessageBox.Show("The sign-in could not be saved: " + ex.Message, "NewsGator Mobile Credentials", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+					e.Cancel = true;
 				}
 			}
 		}
@@ -431,6 +433,8 @@ namespace ZalbeRio.SmartRead
 			}
 			catch (Exception)
 			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("The locations could not be updated from NewsGator Online.", "Update Locations", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 			}
 			finally
 			{

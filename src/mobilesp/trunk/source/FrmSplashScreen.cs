@@ -53,6 +53,22 @@ namespace ZalbeRio.SmartRead
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+			{
+				// closed without KillMe: the timer stops as there, then what it draws with is released
+				lock(this)
+				{
+					if (splashTimer != null)
+						splashTimer.Dispose();
+					if (g != null)
+						g.Dispose();
+					g = null;
+				}
+				bmpSplash.Dispose();
+				bmpAnim.Dispose();
+				statusStringFont.Dispose();
+				attr.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
@@ -106,7 +122,13 @@ namespace ZalbeRio.SmartRead
 
 		public void KillMe(object o, EventArgs e)
 		{
-			splashTimer.Dispose();
+			lock(this)
+			{
+				// a timer callback that is drawing finishes first; one still queued finds no surface
+				splashTimer.Dispose();
+				g.Dispose();
+				g = null;
+			}
 			this.Close();
 		}
 
@@ -123,13 +145,18 @@ namespace ZalbeRio.SmartRead
 
 			lock(this)
 			{
+				if (g == null) // KillMe released it while this call waited
+					return;
+
 				if (bFullImage)
 				{ // draw entire anim on background rectangle
 					Rectangle bgRegion = new Rectangle(0, 0, Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
 					Graphics bgGraphics = this.CreateGraphics();
 
 					bgGraphics.Clip = new Region(bgRegion);
-					bgGraphics.FillRectangle(new SolidBrush(Color.White), bgRegion);
+					using (SolidBrush white = new SolidBrush(Color.White))
+						bgGraphics.FillRectangle(white, bgRegion);
+					bgGraphics.Dispose();
 
 					g.DrawImage(bmpSplash, 
 						splashRegion, 
@@ -140,9 +167,11 @@ namespace ZalbeRio.SmartRead
 
 					// draw default status text
 					// erase previous rectangle
-					g.FillRectangle(new SolidBrush(Color.LightBlue), statusStringPos);
+					using (SolidBrush lightBlue = new SolidBrush(Color.LightBlue))
+						g.FillRectangle(lightBlue, statusStringPos);
 					// draw new text
-					g.DrawString(statusString, statusStringFont, new SolidBrush(Color.DarkBlue), statusStringPos);
+					using (SolidBrush darkBlue = new SolidBrush(Color.DarkBlue))
+						g.DrawString(statusString, statusStringFont, darkBlue, statusStringPos);
 				}
 				else if (bUpdateAnim)
 				{ // 'erase' previous frame of anim by drawing previous position of anim from bmpSplash
@@ -178,9 +207,11 @@ namespace ZalbeRio.SmartRead
 					newStatusString = false;
 
 					// erase previous rectangle
-					g.FillRectangle(new SolidBrush(Color.LightBlue), statusStringPos);
+					using (SolidBrush lightBlue = new SolidBrush(Color.LightBlue))
+						g.FillRectangle(lightBlue, statusStringPos);
 					// draw new text
-					g.DrawString(statusString, statusStringFont, new SolidBrush(Color.DarkBlue), statusStringPos);
+					using (SolidBrush darkBlue = new SolidBrush(Color.DarkBlue))
+						g.DrawString(statusString, statusStringFont, darkBlue, statusStringPos);
 				}
 
 				// draw next frame of anim
@@ -225,7 +256,9 @@ namespace ZalbeRio.SmartRead
 				splashSrc.Height = bmpSplash.Height;
 
 				// determine maximum height of a character string
-				int maxHeight = Convert.ToInt32(this.CreateGraphics().MeasureString(statusString, statusStringFont).Height);
+				Graphics measure = this.CreateGraphics();
+				int maxHeight = Convert.ToInt32(measure.MeasureString(statusString, statusStringFont).Height);
+				measure.Dispose();
 
 				// status string positioning
 				statusStringPos.X = splashRegion.X + 4;
@@ -244,6 +277,8 @@ namespace ZalbeRio.SmartRead
 
 				attr.SetColorKey(bmpAnim.GetPixel(0,0), bmpAnim.GetPixel(0,0));
 
+				if (g != null)
+					g.Dispose();
 				g = this.CreateGraphics();
 				g.Clip = new Region(splashRegion);
 			}

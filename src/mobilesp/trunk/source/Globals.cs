@@ -52,6 +52,9 @@ namespace ZalbeRio.SmartRead.Utils
 
 				if (!feedsCached.Contains((object)feed))
 				{
+					// a wrapped index replaces the feed cached there
+					if (feedsCachedInsertIndex < feedsCached.Count)
+						feedsCached.RemoveAt(feedsCachedInsertIndex);
 					feedsCached.Insert(feedsCachedInsertIndex, (object)feed);
 					feedsCachedInsertIndex++;
 				}
@@ -98,6 +101,7 @@ namespace ZalbeRio.SmartRead.Utils
 		public void ClearFeedCache()
 		{
 			feedsCached.Clear();
+			feedsCachedInsertIndex = 0;
 		}
 
 		public void GetFeedFromCache(int feedId, ref ngFeed feed)

@@ -9,7 +9,8 @@ namespace ZalbeRio.SmartRead.Utils
 	{
 		public void Execute(string hyperlink)
 		{
-			Process.Start("iexplore.exe", hyperlink);
+			// the address is one argument to the browser, quoted
+			Process.Start("iexplore.exe", "\"" + hyperlink.Replace("\"", "%22") + "\"");
 		}
 	}
 }

@@ -161,7 +161,7 @@ namespace ZalbeRio.SmartRead
 
 				AssemblyName assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
 				System.Version version = assemblyName.Version;
-				this.lblVersion.Text = "Version " + version.Major + "." + version.Minor + "." + version.Revision;
+				this.lblVersion.Text = "Version " + version.Major + "." + version.Minor + "." + version.Build;
 			}
 			catch(System.Exception)
 			{
