@@ -100,7 +100,7 @@ namespace SmartRead.Tests
 		{
 			File.Delete("/Windows/iexplore.txt");
 			string storage = Ui.NewFolder();
-			Ui.WriteFeed(storage, 9, "Ninth", "a", false, 1);
+			Ui.WriteFeed(storage, 9, "Ninth", "it's", false, 1);
 			FrmHome home = Ui.Start(storage);
 			Ui.Click(home, 0);
 			FrmFeedItems feedItems = null;
@@ -109,13 +109,14 @@ namespace SmartRead.Tests
 			typeof(FrmFeedItems).GetMethod("ViewFeed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(feedItems, null);
 			FrmFeedItemDetail detail = Ui.Open<FrmFeedItemDetail>();
 
+			Ui.Answer(DialogResult.OK); // a browser that could not be started is told, and nothing recorded
 			Ui.Click(detail, 1, 2);
 			Ui.Pump(() => File.Exists("/Windows/iexplore.txt") && File.ReadAllLines("/Windows/iexplore.txt").Length == 1);
 			Control browser = Ui.Get<Control>(detail, "browser");
 			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(browser, new object[] { EventArgs.Empty });
 			Ui.Pump(() => File.ReadAllLines("/Windows/iexplore.txt").Length == 2);
 
-			Assert.Equal(new[] { "http://example.org/a", "http://example.org/a" }, File.ReadAllLines("/Windows/iexplore.txt"));
+			Assert.Equal(new[] { "http://example.org/it's", "http://example.org/it's" }, File.ReadAllLines("/Windows/iexplore.txt"));
 		}
 
 		[Fact]

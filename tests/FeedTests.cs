@@ -84,6 +84,24 @@ namespace SmartRead.Tests
 		}
 
 		[Fact]
+		public void AFeedThatCannotBeStoredIsToldAndTheHomeListComesBack()
+		{
+			FrmHome home;
+			TaskListControl list;
+			FrmFeedItems feedItems = OpenUnread(out home, out list);
+			System.IO.File.SetAttributes(feedItems.FeedFile, System.IO.FileAttributes.ReadOnly);
+			list.SelectedItem = 0;
+			Ui.Click(feedItems, 1, 0);
+
+			System.Func<string> refusal = Ui.Answer(DialogResult.OK);
+			Ui.Click(feedItems, 1, 2);
+
+			Assert.Equal("Store Feed", refusal());
+			Ui.Pump(() => home.Visible);
+			Assert.Equal("Tenth (3)", Ui.Tree(home).Nodes[0].Text);
+		}
+
+		[Fact]
 		public void KeysMoveTheSelectionToggleReadAskToClipAndEnterOrATapOpensThePost()
 		{
 			FrmHome home;

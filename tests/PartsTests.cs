@@ -50,11 +50,28 @@ namespace SmartRead.Tests
 			globals.AddFeedToCache(feeds[2], true);
 			globals.GetFeedFromCache(3, ref found);
 			Assert.Same(feeds[2], found);
-
-			globals.ClearFeedCache();
 			found = null;
 			globals.GetFeedFromCache(1, ref found);
 			Assert.Null(found);
+
+			globals.ClearFeedCache();
+			globals.GetFeedFromCache(2, ref found);
+			Assert.Null(found);
+			globals.AddFeedToCache(feeds[0], false);
+			globals.GetFeedFromCache(1, ref found);
+			Assert.Same(feeds[0], found);
+		}
+
+		[Fact]
+		public void ATitleWiderThanANarrowListIsCutDownToDots()
+		{
+			using (TaskListControl list = new TaskListControl())
+			{
+				list.Size = new System.Drawing.Size(30, 30);
+				list.InsertItem(0, new TaskListItem("1", TaskListItem.state.UNREAD_ENABLED, "A title much wider than the list", "", DateTime.Today));
+
+				Assert.EndsWith("...", ((TaskListItem)list.List[0]).Title);
+			}
 		}
 
 		[Fact]

@@ -73,6 +73,14 @@ namespace SmartRead.Tests
 			Assert.Equal("pw", sync.Credentials.Password);
 			Assert.Equal("", sync.SyncToken);
 			Assert.Empty(tree.Nodes);
+
+			Ui.SignIn(sync, tree, new ArrayList(), delegate(Form login)
+			{
+				Ui.Get<CheckBox>(login, "chkRememberMe").Checked = false;
+				Ui.Click(login, 0);
+			});
+			Assert.Equal("", Ui.Saved("Password"));
+			Assert.Equal("pw", sync.Credentials.Password);
 		}
 
 		[Fact]
