@@ -237,12 +237,11 @@ namespace ZalbeRio.SmartRead
 			{
 				if(c is Label || c is TextBox || c is CheckBox)
 				{
-					c.Width = this.ClientSize.Width - (c.Left * (int)2);
+					c.Width = this.ClientSize.Width - (c.Left * 2);
 				}
 			}
 
-			int formHeight = this.ClientSize.Height;
-			this.treDirectory.Bounds = new Rectangle(0, 0, this.ClientSize.Width, formHeight);
+			this.treDirectory.Bounds = new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height);
 		}
 
 		private void BuildDirectoryTree(TreeNode node)

@@ -210,9 +210,7 @@ namespace ZalbeRio.SmartRead
                 try
                 {
                     this.pctIcon.Visible = true;
-                    Stream bitStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ZalbeRio.SmartRead.Images.feed16x16.png");
-                    Bitmap bit = new Bitmap(bitStream);                    
-                    this.pctIcon.Image = bit;
+                    this.pctIcon.Image = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream("ZalbeRio.SmartRead.Images.feed16x16.png"));
                 }
                 catch (Exception exc)
                 {
@@ -561,8 +559,7 @@ namespace ZalbeRio.SmartRead
             this.pbaPostRestore.Width = this.ClientSize.Width;
 
             // size the list control
-            int nTaskListHeight = 0;
-            nTaskListHeight = (this.ClientSize.Height - (this.lblHeading.Top + this.lblHeading.Height + 2));
+            int nTaskListHeight = (this.ClientSize.Height - (this.lblHeading.Top + this.lblHeading.Height + 2));
 
             this.lstFeedItems.Bounds = new Rectangle(0,
                                                      (this.lblHeading.Top + this.lblHeading.Height + 2),

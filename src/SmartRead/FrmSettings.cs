@@ -159,8 +159,7 @@ namespace ZalbeRio.SmartRead
 				this.chkMaxPostsPerFeed.Checked = this.maximumPostsPerFeedEnabled;
 				this.chkPostsDescending.Checked = this.sortPostsDescendingDate;
 
-				AssemblyName assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-				System.Version version = assemblyName.Version;
+				System.Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 				this.lblVersion.Text = "Version " + version.Major + "." + version.Minor + "." + version.Build;
 			}
 			catch(System.Exception)
@@ -212,7 +211,7 @@ namespace ZalbeRio.SmartRead
 			{
 				if(c is Label || c is TextBox || c is CheckBox || c is ComboBox)
 				{
-					c.Width = this.ClientSize.Width - (c.Left * (int)2);
+					c.Width = this.ClientSize.Width - (c.Left * 2);
 				}
 			}
 			this.lblVersion.Top = this.ClientSize.Height - lblVersion.Height - 4;

@@ -26,15 +26,13 @@ namespace ZalbeRio.SmartRead.Controls
 
         public static void SetCaption(Form dialog, Form parent)
         {
-            string appCaption = parent.Text;
-            dialog.Text = appCaption;
+            dialog.Text = parent.Text;
             parent.Text = "";
         }
 
         public static void ResetCaption(Form dialog, Form parent)
         {
-            string dialogcaption = dialog.Text;
-            parent.Text = dialogcaption;
+            parent.Text = dialog.Text;
             dialog.Text = "";
         }
 	}

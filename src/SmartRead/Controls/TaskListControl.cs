@@ -403,7 +403,7 @@ namespace ZalbeRio.SmartRead.Controls
 
                 // If ESC, convert it to key down event, since KeyDown doesn't fire it.
                 char key = e.KeyChar;
-                if (key == (char)27)
+                if (key == (char)Keys.Escape)
                 {
                     e.Handled = true;
                     KeyEventArgs newEvent = new KeyEventArgs(Keys.Escape);
@@ -500,7 +500,7 @@ namespace ZalbeRio.SmartRead.Controls
 
 		private void RecalcItems(Graphics g)
 		{
-			m_textHeight = (int) g.MeasureString("W", m_fontTitleBold).ToSize().Height;
+			m_textHeight = g.MeasureString("W", m_fontTitleBold).ToSize().Height;
 			m_itemHeight = m_textHeight * 2 + 5;
 			m_topItem = m_scrollValue;
 			m_visibleCount = (this.Height + m_itemHeight - 1) / m_itemHeight;

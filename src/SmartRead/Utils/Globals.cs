@@ -50,12 +50,12 @@ namespace ZalbeRio.SmartRead.Utils
 					}
 				}
 
-				if (!feedsCached.Contains((object)feed))
+				if (!feedsCached.Contains(feed))
 				{
 					// a wrapped index replaces the feed cached there
 					if (feedsCachedInsertIndex < feedsCached.Count)
 						feedsCached.RemoveAt(feedsCachedInsertIndex);
-					feedsCached.Insert(feedsCachedInsertIndex, (object)feed);
+					feedsCached.Insert(feedsCachedInsertIndex, feed);
 					feedsCachedInsertIndex++;
 				}
 			}
@@ -108,9 +108,8 @@ namespace ZalbeRio.SmartRead.Utils
 		{
 			try
 			{
-				foreach(object o in feedsCached)
+				foreach(ngFeed feedCached in feedsCached)
 				{
-					ngFeed feedCached = (ngFeed)o;
 					if (feedCached.Id == feedId)
 					{
 						feed = feedCached;
