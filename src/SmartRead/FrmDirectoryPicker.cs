@@ -58,10 +58,10 @@ namespace ZalbeRio.SmartRead
 			this.mnuDone = new System.Windows.Forms.MenuItem();
 			this.mnuNewFolder = new System.Windows.Forms.MenuItem();
 			this.mnuCancel = new System.Windows.Forms.MenuItem();
-			System.Windows.Forms.MenuItem menuItem1 = new System.Windows.Forms.MenuItem();
-			menuItem1.MenuItems.Add(this.mnuNewFolder);
-			menuItem1.MenuItems.Add(this.mnuCancel);
-			menuItem1.Text = "Menu";
+			System.Windows.Forms.MenuItem mnuMenu = new System.Windows.Forms.MenuItem();
+			mnuMenu.MenuItems.Add(this.mnuNewFolder);
+			mnuMenu.MenuItems.Add(this.mnuCancel);
+			mnuMenu.Text = "Menu";
 			// 
 			// treDirectory
 			// 
@@ -72,7 +72,7 @@ namespace ZalbeRio.SmartRead
 			// mainMenu
 			// 
 			this.mainMenu.MenuItems.Add(this.mnuDone);
-			this.mainMenu.MenuItems.Add(menuItem1);
+			this.mainMenu.MenuItems.Add(mnuMenu);
 			// 
 			// mnuDone
 			// 

@@ -385,17 +385,17 @@ namespace ZalbeRio.SmartRead
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                Boolean markAllRead = true;
+                Boolean allRead = true;
                 foreach (FeedItem feedItem in this.feed.Items)
                 {
                     if (!feedItem.Read)
                     {
-                        markAllRead = false;
+                        allRead = false;
                         break;
                     }
                 }
 
-                if (markAllRead)
+                if (allRead)
                 {
                     foreach (FeedItem feedItem in this.feed.Items)
                     {
@@ -788,11 +788,11 @@ namespace ZalbeRio.SmartRead
                                         {
                                             try
                                             {
-                                                Decimal sum = Convert.ToDecimal(reader.ReadString());
-                                                if (sum > 0)
+                                                Decimal rating = Convert.ToDecimal(reader.ReadString());
+                                                if (rating > 0)
                                                 {
-                                                    sum = Math.Round(sum, 2);
-                                                    feedItem.NGRating = sum.ToString();
+                                                    rating = Math.Round(rating, 2);
+                                                    feedItem.NGRating = rating.ToString();
                                                 }
                                             }
                                             catch

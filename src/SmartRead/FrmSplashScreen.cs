@@ -77,7 +77,7 @@ namespace ZalbeRio.SmartRead
 			this.ClientSize = new System.Drawing.Size(176, 200);
 			
 			this.Resize +=new EventHandler(FrmSplashScreen_Resize);
-			this.Load +=new EventHandler(SplashForm_Load);
+			this.Load +=new EventHandler(FrmSplashScreen_Load);
 		}
 		
 		public int GetUpMilliseconds()
@@ -85,7 +85,7 @@ namespace ZalbeRio.SmartRead
 			return numUpdates * timerInterval_ms;
 		}
 
-		private void SplashForm_Load(object sender, EventArgs e)
+		private void FrmSplashScreen_Load(object sender, EventArgs e)
 		{
 			currentOrientation = Globals.ScreenOrientation.Portrait;
 			if (Screen.PrimaryScreen.Bounds.Width >
