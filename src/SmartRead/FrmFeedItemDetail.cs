@@ -351,17 +351,6 @@ namespace ZalbeRio.SmartRead
             }
         }
 
-        private void AjustString(ref string inString, Font font, int space)
-        {
-            Graphics g = CreateGraphics();
-            while (inString.Length > 5 && g.MeasureString(inString, font).Width > ClientSize.Width -space)
-            {
-                inString=inString.Substring(0,inString.Length-5);
-                inString=inString+"...";
-            }
-            g.Dispose();
-        }
-
 		public void ShowCurrentPost(FeedItem feedItem, TaskListItem taskListItem) 
 		{
 			// Set the post

@@ -455,17 +455,6 @@ namespace ZalbeRio.SmartRead
             inString = rx.Replace(inString, "");
         }
 
-        private void AjustString(ref string inString, Font font, int space)
-        {
-            Graphics g = this.CreateGraphics();
-            while (inString.Length > 5 && g.MeasureString(inString, font).Width > (this.ClientSize.Width - space))
-            {
-                inString = inString.Substring(0, (inString.Length - 5));
-                inString = inString + "...";
-            }
-            g.Dispose();
-        }
-
         private void ClipPost()
         {
             if (this.lstFeedItems.SelectedItem >= 0)
@@ -876,7 +865,7 @@ namespace ZalbeRio.SmartRead
         public void PostBeginRestore(string title)
         {
             int len = 2;
-            this.AjustString(ref title, this.lblHeading.Font, (this.lblHeading.Left + len));
+            TaskListControl.AjustString(this, ref title, this.lblHeading.Font, (this.lblHeading.Left + len));
             this.lblHeading.Text = title;
         }
 

@@ -262,11 +262,11 @@ namespace ZalbeRio.SmartRead.Controls
 			}
 
 			string itemStr = item.Title;
-			AjustString(ref itemStr,  font, 23);
+			AjustString(this, ref itemStr,  font, 23);
 			item.Title = itemStr;
 
 			itemStr = item.Date.ToShortDateString() + ": " + item.Description;
-			AjustString(ref itemStr,  m_fontDescription, 23);
+			AjustString(this, ref itemStr,  m_fontDescription, 23);
 			item.Description = itemStr;
 
 			m_list.Add(item);
@@ -289,11 +289,11 @@ namespace ZalbeRio.SmartRead.Controls
 			}
 
 			string itemStr = item.Title;
-			AjustString(ref itemStr,  font, 23);
+			AjustString(this, ref itemStr,  font, 23);
 			item.Title = itemStr;
 
 			itemStr = item.Date.ToShortDateString() + ": " + item.Description;
-			AjustString(ref itemStr,  m_fontDescription, 23);
+			AjustString(this, ref itemStr,  m_fontDescription, 23);
 			item.Description = itemStr;
 
 			m_list.Insert(index, item);
@@ -607,10 +607,11 @@ namespace ZalbeRio.SmartRead.Controls
 		}
 
 
-		private void AjustString(ref string inString, Font font, int space)
+		// cuts the string down, ending in dots, until it fits the control's width less the space
+		public static void AjustString(Control control, ref string inString, Font font, int space)
 		{
-			Graphics g = this.CreateGraphics();
-			while (inString.Length > 5 && g.MeasureString(inString,font).Width > (this.ClientSize.Width - space))
+			Graphics g = control.CreateGraphics();
+			while (inString.Length > 5 && g.MeasureString(inString,font).Width > (control.ClientSize.Width - space))
 			{
 				inString = inString.Substring(0,inString.Length - 5);
 				inString = inString + "...";
