@@ -329,6 +329,12 @@ namespace ZalbeRio.SmartRead
 			FeedItem feedItem = feedItems[item.TaskID];
 
 			// Redisplay the post
+			DisplayPost(feedItem);
+		}
+
+		// the post's title, linked to the post, above its text
+		private void DisplayPost(FeedItem feedItem)
+		{
 			string hyperlink = "<A HREF=\"" + WebUtility.HtmlEncode(feedItem.Link) + "\">" + WebUtility.HtmlEncode(feedItem.Title) + "</A><HR>";
 			browser.DocumentText = hyperlink + feedItem.Description;
 		}
@@ -354,8 +360,7 @@ namespace ZalbeRio.SmartRead
 		public void ShowCurrentPost(FeedItem feedItem, TaskListItem taskListItem) 
 		{
 			// Set the post
-			string hyperlink = "<A HREF=\"" + WebUtility.HtmlEncode(feedItem.Link) + "\">" + WebUtility.HtmlEncode(feedItem.Title) + "</A><HR>";
-			browser.DocumentText = hyperlink + feedItem.Description;
+			DisplayPost(feedItem);
 
 			// Mark it read
 			try 

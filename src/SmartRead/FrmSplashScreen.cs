@@ -56,14 +56,7 @@ namespace ZalbeRio.SmartRead
 			if (disposing)
 			{
 				// closed without KillMe: the timer stops as there, then what it draws with is released
-				lock(this)
-				{
-					if (splashTimer != null)
-						splashTimer.Dispose();
-					if (g != null)
-						g.Dispose();
-					g = null;
-				}
+				StopDrawing();
 				bmpSplash.Dispose();
 				bmpAnim.Dispose();
 				statusStringFont.Dispose();
@@ -122,14 +115,21 @@ namespace ZalbeRio.SmartRead
 
 		public void KillMe(object o, EventArgs e)
 		{
+			StopDrawing();
+			this.Close();
+		}
+
+		private void StopDrawing()
+		{
 			lock(this)
 			{
 				// a timer callback that is drawing finishes first; one still queued finds no surface
-				splashTimer.Dispose();
-				g.Dispose();
+				if (splashTimer != null)
+					splashTimer.Dispose();
+				if (g != null)
+					g.Dispose();
 				g = null;
 			}
-			this.Close();
 		}
 
 		protected void Draw(Object state)
@@ -166,12 +166,7 @@ namespace ZalbeRio.SmartRead
 					newStatusString = false;
 
 					// draw default status text
-					// erase previous rectangle
-					using (SolidBrush lightBlue = new SolidBrush(Color.LightBlue))
-						g.FillRectangle(lightBlue, statusStringPos);
-					// draw new text
-					using (SolidBrush darkBlue = new SolidBrush(Color.DarkBlue))
-						g.DrawString(statusString, statusStringFont, darkBlue, statusStringPos);
+					DrawStatusString();
 				}
 				else if (bUpdateAnim)
 				{ // 'erase' previous frame of anim by drawing previous position of anim from bmpSplash
@@ -206,12 +201,7 @@ namespace ZalbeRio.SmartRead
 				{
 					newStatusString = false;
 
-					// erase previous rectangle
-					using (SolidBrush lightBlue = new SolidBrush(Color.LightBlue))
-						g.FillRectangle(lightBlue, statusStringPos);
-					// draw new text
-					using (SolidBrush darkBlue = new SolidBrush(Color.DarkBlue))
-						g.DrawString(statusString, statusStringFont, darkBlue, statusStringPos);
+					DrawStatusString();
 				}
 
 				// draw next frame of anim
@@ -225,6 +215,17 @@ namespace ZalbeRio.SmartRead
 							attr);
 			}
 		}
+
+		private void DrawStatusString()
+		{
+			// erase previous rectangle
+			using (SolidBrush lightBlue = new SolidBrush(Color.LightBlue))
+				g.FillRectangle(lightBlue, statusStringPos);
+			// draw new text
+			using (SolidBrush darkBlue = new SolidBrush(Color.DarkBlue))
+				g.DrawString(statusString, statusStringFont, darkBlue, statusStringPos);
+		}
+
         private void FrmSplashScreen_Resize(object sender, EventArgs e)
         {
             Globals.ScreenOrientation newOrientation = Globals.ScreenOrientation.Portrait;
